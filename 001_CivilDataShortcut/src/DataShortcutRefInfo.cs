@@ -1,0 +1,13 @@
+namespace CivilDataShortcut
+{
+    public class DataShortcutRefInfo
+    {
+        /// <summary>
+        /// Holds the identifiers the RefInfo property of DataShortcut fills from one shortcut.
+        /// </summary>
+        public int MasterModelID { get; set; }
+        public int ModelID { get; set; }
+        public string ReferenceODMAID { get; set; }
+        public ulong RefElmID { get; set; }
+    }
+}
