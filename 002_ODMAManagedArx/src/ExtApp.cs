@@ -254,6 +254,7 @@ namespace ODMAManagedArx
                 Resources.Culture = ci;
 
                 UnloadMenuIfWrong();
+                new SheetSetMgr();
                 odmaClient.writeLogMessage(odmaClient.LOGGER_SEVERITY.LOG_DEBUG, "ODMA Managed Arx is loaded");
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.UserConfigurationManager.OpenGlobalSection();
             }

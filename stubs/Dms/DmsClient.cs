@@ -19,6 +19,22 @@ namespace Dms
         }
 
         /// <summary>
+        /// DMS support is on when the DMS folder is there.
+        /// </summary>
+        public bool IsEnabled
+        {
+            get { return Directory.Exists(Folder); }
+        }
+
+        /// <summary>
+        /// Where the DMS client is installed, from the DMS_INSTALL_PATH setting.
+        /// </summary>
+        public string InstallPath
+        {
+            get { return Environment.GetEnvironmentVariable("DMS_INSTALL_PATH"); }
+        }
+
+        /// <summary>
         /// The columns of the first document of the index that matches, or null.
         /// </summary>
         private string[] Find(Func<string[], bool> match)
@@ -52,10 +68,15 @@ namespace Dms
             return FindOdmaid(columns => columns[1] == Path.GetFileName(filename));
         }
 
+        public string GetOdmaidByPath(string path)
+        {
+            return FindOdmaid(columns => Path.GetFullPath(Path.Combine(Folder, columns[1])) == Path.GetFullPath(path));
+        }
+
         /// <summary>
         /// The path of the document's file in the DMS folder, or null when the DMS does not hold it.
         /// </summary>
-        private string GetDocumentPath(string odmaId)
+        public string GetDocumentPath(string odmaId)
         {
             string[] document = Find(columns => columns[0] == odmaId);
             return document == null ? null : Path.Combine(Folder, document[1]);
