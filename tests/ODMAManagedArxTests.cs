@@ -21,6 +21,13 @@ namespace Tests
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly Dictionary<string, string> m_Settings;
 
+        static ODMAManagedArxTests()
+        {
+            // Keeps this process connected to the X server, which would otherwise reset, refusing
+            // connections for a moment, each time a host leaves it without clients.
+            new System.Windows.Forms.Form().Dispose();
+        }
+
         public ODMAManagedArxTests()
         {
             Directory.CreateDirectory(Path.Combine(m_Dir, "dms"));
