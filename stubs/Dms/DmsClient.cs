@@ -40,7 +40,7 @@ namespace Dms
         private string[] Find(Func<string[], bool> match)
         {
             string index = Path.Combine(Folder, "index.txt");
-            if (!File.Exists(index))
+            if (!IsEnabled || !File.Exists(index))
             {
                 return null;
             }
