@@ -12,7 +12,7 @@ namespace ODMAManagedArx
 
         internal static ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new ResourceManager("ODMAManagedArx.src.Resources", typeof(Resources).Assembly)); }
+            get { return resourceMan ?? (resourceMan = new ResourceManager("ODMAManagedArx.Resources", typeof(Resources).Assembly)); }
         }
 
         /// <summary>
