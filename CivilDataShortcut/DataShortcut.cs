@@ -162,8 +162,7 @@ namespace CivilDataShortcut
                 // runs only if it returns nothing.
                 if (string.IsNullOrEmpty(_referenceODMAID))
                 {
-                    ulong refId = (ulong)ModelId;
-                    _referenceODMAID = WDManager.Dms.GetOdmaidByReferenceId(Project.ODMAID, refId);
+                    _referenceODMAID = WDManager.Dms.GetOdmaidByReferenceId(Project.ODMAID, (ulong)ModelId);
                 }
 
                 if (string.IsNullOrEmpty(_referenceODMAID))
