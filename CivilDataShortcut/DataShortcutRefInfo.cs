@@ -1,10 +1,10 @@
 namespace CivilDataShortcut
 {
+    /// <summary>
+    /// Holds the identifiers the RefInfo property of DataShortcut fills from one shortcut.
+    /// </summary>
     public class DataShortcutRefInfo
     {
-        /// <summary>
-        /// Holds the identifiers the RefInfo property of DataShortcut fills from one shortcut.
-        /// </summary>
         public int MasterModelID { get; set; }
         public int ModelID { get; set; }
         public string ReferenceODMAID { get; set; }
